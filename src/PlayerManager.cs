@@ -6,7 +6,6 @@ using Xamarin.Forms;
 using readit.Model;
 using Plugin.SimpleAudioPlayer;
 using Android.Net;
-using readit.Forms;
 using Android;
 using Android.App;
 using Android.OS;

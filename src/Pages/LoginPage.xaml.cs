@@ -1,8 +1,6 @@
-using readit.Helpers;
 using readit.Model;
 using Xamarin.Forms;
 using System.Text.RegularExpressions;
-using readit.Components;
 
 namespace readit.Pages
 {
