@@ -47,7 +47,7 @@ namespace readit
         public static void Reset()
         {
             UserPreferredCatalog = "";
-            UserCatalogs = new List<Catalog>();
+            UserCatalogs = null;
             UserFavourites = new List<string>();
 		}
 

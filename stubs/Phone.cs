@@ -61,10 +61,16 @@ namespace StandIn
             }
         }
 
+        // Once the phone is off, messages are dropped.
         public override void Post(SendOrPostCallback d, object state)
         {
-            if (!_queue.IsAddingCompleted)
+            try
+            {
                 _queue.Add(() => d(state));
+            }
+            catch (InvalidOperationException)
+            {
+            }
         }
 
         public override void Send(SendOrPostCallback d, object state) => Run(() => d(state));

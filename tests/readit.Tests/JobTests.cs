@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
+using readit.Model;
 using Xunit;
 
 namespace readit.Tests
@@ -102,7 +104,7 @@ namespace readit.Tests
             screen = app.Do("type search APRES");
             Assert.Contains("row 0: ♪ Après un rêve", screen);
             Assert.DoesNotContain("row 1", screen);
-            app.Do("type search travel");
+            app.Do("type search TRÁVEL");
             screen = app.Do("tap listView 0");
             Assert.Contains("row 0: ♪ The Vagabond | Composer: Ralph Vaughan Williams | Author: Robert Louis Stevenson | Cycle: Songs of Travel | [icon_tab_fav.png]", screen);
             Assert.Contains("[icon_fav_on.png]", app.Do("tap listView 0 0"));
@@ -127,11 +129,15 @@ namespace readit.Tests
             var screen = app.Do("tab 0");
             Assert.Contains("row 0: ♪ The Vagabond | Composer: Ralph Vaughan Williams | [icon_download.png]", screen);
             Assert.Contains("row 1: ♫ Der Lindenbaum | Composer: Franz Schubert | [icon_download.png]", screen);
-            Assert.Contains("row 0: ♪ The Vagabond | Composer: Ralph Vaughan Williams | running", app.Do("tap listView 0 0"));
+            var states = new List<DownloadState>();
+            foreach (var item in AppConfig.GetPreferredCatalog().Data.Items)
+                item.PropertyChanged += (sender, e) => states.Add(((CatalogItem)sender).FileState);
+            app.Do("tap listView 0 0");
             app.Until("row 0: ♪ The Vagabond | Composer: Ralph Vaughan Williams | [icon_play.png]");
-            Assert.Equal(48000, new FileInfo(app.File("en_vagabond.mp3")).Length);
-            Assert.Contains("| running", app.Do("tap listView 1 0"));
+            app.UntilSaved("en_vagabond.mp3", 48000);
+            app.Do("tap listView 1 0");
             app.Until("row 1: ♫ Der Lindenbaum | Composer: Franz Schubert | [icon_download.png]");
+            Assert.Equal(new[] { DownloadState.DOWNLOADING, DownloadState.DOWNLOADED, DownloadState.DOWNLOADING, DownloadState.NOT_DOWNLOADED }, states);
 
             app.Do("type search LINDEN");
             screen = app.Do("tap listView 0");
@@ -152,6 +158,7 @@ namespace readit.Tests
             app.Do("tap listView 0 0");
             app.Do("tap listView 1 0");
             app.Until("row 1: ♪ Après un rêve | Composer: Gabriel Fauré | [icon_play.png]");
+            app.UntilSaved("apres_un_reve.mp3", 80000);
 
             app.Do("tap listView 1 0");
             var screen = app.Until("label progressLabel: 0:00 / 0:05");
@@ -160,8 +167,9 @@ namespace readit.Tests
             app.Do("tap pauseBtn");
             app.Until("button playBtn: [Play]");
             app.Do("slide sliderPosition 3");
+            Assert.Equal(3, PlayerManager.GetPlayer().CurrentPosition);
             app.Do("tap playBtn");
-            app.Until("label progressLabel: 0:03 / 0:05");
+            app.Until("button pauseBtn: [Pause]");
 
             app.Until("row 0: ▶ Clair de lune | Composer: Claude Debussy | [icon_play.png]");
             app.Do("tap listView 0 0");
@@ -180,6 +188,7 @@ namespace readit.Tests
             app.Do("tap listView 0 0");
             app.Do("tab 0");
             app.Do("tap listView 0 0");
+            app.UntilSaved("it_caro_mio_ben.mp3", 32000);
             app.Until("[icon_play.png]");
             app.Do("tap listView 0 0");
             app.Do("tap Settings");

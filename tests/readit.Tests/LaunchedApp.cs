@@ -82,6 +82,23 @@ namespace readit.Tests
         public string File(string name) =>
             Path.Combine(Storage, "Android", "data", "com.contoso.readit", "files", "Download", name);
 
+        // The download shows as done once its stream opens; the file is written and closed after.
+        public void UntilSaved(string name, long length)
+        {
+            Assert.True(SpinWait.SpinUntil(() =>
+            {
+                try
+                {
+                    using var file = System.IO.File.OpenRead(File(name));
+                    return file.Length == length;
+                }
+                catch (IOException)
+                {
+                    return false;
+                }
+            }, 10000), name + " was not saved");
+        }
+
         public void Dispose()
         {
             Phone.Dispose();
