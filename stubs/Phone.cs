@@ -108,7 +108,8 @@ namespace StandIn
         // The launcher's tap on the app's icon.
         public void Start()
         {
-            var type = AppDomain.CurrentDomain.GetAssemblies().Concat(InstalledAssemblies())
+            var installed = Directory.GetFiles(AppContext.BaseDirectory, "*.dll").Select(Assembly.LoadFrom);
+            var type = AppDomain.CurrentDomain.GetAssemblies().Concat(installed)
                 .Where(a => a.GetReferencedAssemblies().Any(n => n.Name == typeof(Activity).Assembly.GetName().Name))
                 .SelectMany(a => a.GetTypes())
                 .First(t => typeof(Activity).IsAssignableFrom(t) && t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
@@ -119,22 +120,6 @@ namespace StandIn
                 Activity.PerformStart();
             });
         }
-
-        static IEnumerable<Assembly> InstalledAssemblies()
-        {
-            foreach (var file in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
-            {
-                Assembly assembly = null;
-                try { assembly = Assembly.LoadFrom(file); }
-                catch (BadImageFormatException) { }
-                if (assembly != null)
-                    yield return assembly;
-            }
-        }
-
-        public void Home() => Run(() => Activity.PerformStop());
-
-        public void Open() => Run(() => Activity.PerformStart());
 
         public void Dispose()
         {
