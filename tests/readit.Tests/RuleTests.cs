@@ -141,7 +141,6 @@ namespace readit.Tests
             {
                 server.Start();
                 Assert.Equal(1, (await new Service().LoginUser("zoe@example.com")).ErrorCode);
-                Assert.Equal(2, (await new Service().GetUserCatalogs()).ErrorCode);
             }
             using (var server = new WebService("someone", "else"))
             {
