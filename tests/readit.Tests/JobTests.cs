@@ -66,7 +66,7 @@ namespace readit.Tests
             Assert.Contains("== ReadIt v1.0 ==", screen);
             Assert.Contains("toolbar: [Settings]", screen);
             Assert.Equal("diction", AppConfig.UserPreferredCatalog);
-            Assert.All(AppConfig.UserCatalogs.Where(c => c.Id != "lieder"), c => Assert.NotNull(c.Data));
+            Assert.Equal(new[] { "melodies", "diction" }, AppConfig.UserCatalogs.Where(c => c.Data != null).Select(c => c.Id));
             Assert.Contains("row 0: ♪ Caro mio ben | Composer: Tommaso Giordani | [icon_tab_fav.png]", app.Do("tab 1"));
         }
 
