@@ -24,7 +24,6 @@ namespace StandIn
         readonly Phone _phone;
         List<Page> _shown = new List<Page>();
         (Page, AlertArguments) _printed;
-        bool _printNext;
 
         internal Screen(Phone phone)
         {
@@ -49,12 +48,16 @@ namespace StandIn
         // and the screen is printed when its page or alert changed.
         internal void Refresh()
         {
-            var shown = Update();
-            var now = (shown.LastOrDefault(), Alert);
-            if (_printNext || now != _printed)
-                _phone.Output.WriteLine(Render());
-            _printNext = false;
-            _printed = now;
+            if ((Update().LastOrDefault(), Alert) != _printed)
+                Print();
+        }
+
+        string Print()
+        {
+            var screen = Render();
+            _phone.Output.WriteLine(screen);
+            _printed = (_shown.LastOrDefault(), Alert);
+            return screen;
         }
 
         List<Page> Update()
@@ -178,8 +181,7 @@ namespace StandIn
                 if (words.Length > 0 && words[0] != "wait")
                     Execute(words);
                 Update();
-                _printNext = true;
-                return Render();
+                return Print();
             });
         }
 
