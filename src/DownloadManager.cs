@@ -36,9 +36,10 @@ namespace readit
             }
 
 
-            // The whole name is escaped first, so any '/' inside File becomes "%2F" and the name
-            // stays a single path segment; the last segment is the name that is stored.
-            string[] segs = Android.Net.Uri.Parse(System.Uri.EscapeDataString(escapedString)).Path.Split('/');
+            // Each '/' inside File is escaped before the whole name is, so it is still "%2F" once the
+            // path is decoded and the name stays a single path segment; the last segment is the
+            // name that is stored.
+            string[] segs = Android.Net.Uri.Parse(System.Uri.EscapeDataString(escapedString.Replace("/", "%2F"))).Path.Split('/');
             string file = segs[segs.Length - 1];
 
 

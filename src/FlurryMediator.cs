@@ -92,7 +92,7 @@ namespace readit
             Dictionary<string, string> data = new Dictionary<string, string>() {
                 { "trackName", item.Title }
             };
-            Send(new FlurryEvent(FlurryEventType.EVENT_TRACK_DOWNLOAD_FAILED, null));
+            Send(new FlurryEvent(FlurryEventType.EVENT_TRACK_DOWNLOAD_FAILED, data));
         }
 
 
@@ -134,6 +134,10 @@ namespace readit
                 case FlurryEventType.EVENT_APP_STARTED:
                     break;
                 case FlurryEventType.EVENT_LOGIN_SUCCESSED:
+                    break;
+                case FlurryEventType.EVENT_TRACK_DOWNLOADED:
+                case FlurryEventType.EVENT_TRACK_DOWNLOAD_FAILED:
+                    eventData.Add("trackName", evt.Data["trackName"]);
                     break;
                 default:
                     goAhead = false;

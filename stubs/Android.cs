@@ -98,14 +98,14 @@ namespace Android.Net
 {
     public class Uri
     {
-        // The encoded path: escapes stay as they are, so an escaped '/' stays "%2F".
+        // The decoded path, as Android gives it: an escaped '/' is a '/' again.
         public string Path { get; private set; }
 
         public static Uri Parse(string uriString)
         {
             return new Uri
             {
-                Path = System.Uri.TryCreate(uriString, UriKind.Absolute, out var absolute) ? absolute.AbsolutePath : uriString.Split('?', '#')[0]
+                Path = System.Uri.UnescapeDataString(System.Uri.TryCreate(uriString, UriKind.Absolute, out var absolute) ? absolute.AbsolutePath : uriString.Split('?', '#')[0])
             };
         }
     }

@@ -86,7 +86,7 @@ namespace readit.Data
                 if (getResponse.IsSuccessStatusCode)
                 {
                     // A successful response must be a JSON object; other bodies throw, and only
-                    // HttpRequestException is caught here.
+                    // HttpRequestException and a timeout's TaskCanceledException are caught here.
                     JObject data = JsonConvert.DeserializeObject<JObject>(await getResponse.Content.ReadAsStringAsync());
                     if (data.ContainsKey("error"))
                     {
@@ -103,7 +103,7 @@ namespace readit.Data
 
                 return reqResponse;
             }
-            catch (HttpRequestException e)
+            catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException)
             {
                 reqResponse.ErrorCode = -1;
                 reqResponse.Data = new JObject(new JProperty("repsonse", e.Message));
@@ -152,7 +152,7 @@ namespace readit.Data
 
                 return reqResponse;
             }
-            catch (HttpRequestException e)
+            catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException)
             {
                 item.FileState = Model.DownloadState.NOT_DOWNLOADED;
                 Console.WriteLine(e);

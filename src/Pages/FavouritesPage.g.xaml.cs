@@ -88,13 +88,13 @@ namespace readit.Pages
             }
 
             // Both sides are lowered and stripped of marks, so the match ignores case and accents.
-            // Title, Composer, Author and Cycle must be non-null or ToLower throws.
+            // A null Title, Composer, Author or Cycle matches nothing.
             var cleanSearch = RemoveDiacritics(searchText).ToLower();
             foreach (var item in items.Where(i =>
-                RemoveDiacritics(i.Title.ToLower()).Contains(cleanSearch) ||
-                RemoveDiacritics(i.Composer.ToLower()).Contains(cleanSearch) ||
-                RemoveDiacritics(i.Author.ToLower()).Contains(cleanSearch) ||
-                RemoveDiacritics(i.Cycle.ToLower()).Contains(cleanSearch)).ToList())
+                RemoveDiacritics((i.Title ?? "").ToLower()).Contains(cleanSearch) ||
+                RemoveDiacritics((i.Composer ?? "").ToLower()).Contains(cleanSearch) ||
+                RemoveDiacritics((i.Author ?? "").ToLower()).Contains(cleanSearch) ||
+                RemoveDiacritics((i.Cycle ?? "").ToLower()).Contains(cleanSearch)).ToList())
             {
                 if (item.IsFavourite)
                 {

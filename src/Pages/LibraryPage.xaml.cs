@@ -36,8 +36,8 @@ namespace readit.Pages {
 		protected override void OnAppearing () {
 			base.OnAppearing ();
 			// Rebuilt on every appearance so changes to the preferred catalogue made elsewhere
-			// show up; this ignores any current search text.
-			var items = GetCatalogItems ();
+			// show up, filtered by the current search text.
+			var items = GetCatalogItems (_currentSearch);
 			listView.ItemsSource = items;
 		}
 
@@ -58,14 +58,14 @@ namespace readit.Pages {
 
 			// The query is stripped of accents and lowercased, and so is each field, so "e"
 			// matches "é" and case is ignored. Each field is lowercased before stripping; a null
-			// Title, Composer, Author or Cycle throws here.
+			// Title, Composer, Author or Cycle matches nothing.
 			string cleanSearch = RemoveDiacritics (searchText).ToLower ();
 			foreach (var item in items
 				.Where (
-					i => RemoveDiacritics(i.Title.ToLower ()).Contains (cleanSearch) ||
-					RemoveDiacritics(i.Composer.ToLower()).Contains (cleanSearch) ||
-					RemoveDiacritics(i.Author.ToLower()).Contains (cleanSearch) ||
-					RemoveDiacritics(i.Cycle.ToLower()).Contains (cleanSearch)
+					i => RemoveDiacritics((i.Title ?? "").ToLower ()).Contains (cleanSearch) ||
+					RemoveDiacritics((i.Composer ?? "").ToLower()).Contains (cleanSearch) ||
+					RemoveDiacritics((i.Author ?? "").ToLower()).Contains (cleanSearch) ||
+					RemoveDiacritics((i.Cycle ?? "").ToLower()).Contains (cleanSearch)
 				).ToList ()
 			) {
 				_obsItems.Add (item);

@@ -8,11 +8,7 @@ namespace readit.Pages
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class VideoPlayerPage : ContentPage
 	{
-		/// <summary>
-		/// Static, so the path is shared by every instance; the last page constructed decides which
-		/// file plays.
-		/// </summary>
-		private static string _currentFile;
+		private string _currentFile;
 
 		public VideoPlayerPage (CatalogItem item)
 		{

@@ -104,6 +104,7 @@ namespace readit.Tests
             screen = app.Do("type search APRES");
             Assert.Contains("row 0: ♪ Après un rêve", screen);
             Assert.DoesNotContain("row 1", screen);
+            Assert.Contains("row 0: ♪ Beau soir", app.Do("type search BOURGET"));
             app.Do("type search TRÁVEL");
             screen = app.Do("tap listView 0");
             Assert.Contains("row 0: ♪ The Vagabond | Composer: Ralph Vaughan Williams | Author: Robert Louis Stevenson | Cycle: Songs of Travel | [icon_tab_fav.png]", screen);
@@ -143,6 +144,8 @@ namespace readit.Tests
             screen = app.Do("tap listView 0");
             Assert.Contains("row 0: ♫ Der Lindenbaum | Composer: Franz Schubert | Author: Wilhelm Müller | Cycle: Winterreise | [icon_download.png]", screen);
             Assert.DoesNotContain("Vagabond", screen);
+            Assert.Contains("analytics: event Track downloaded {userEmail: anna@example.com, trackName: ♪ The Vagabond}", app.Phone.Notices);
+            Assert.Contains("analytics: event Track download failed {userEmail: anna@example.com, trackName: ♫ Der Lindenbaum}", app.Phone.Notices);
         }
 
         [Fact]

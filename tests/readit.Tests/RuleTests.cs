@@ -112,7 +112,7 @@ namespace readit.Tests
         public void DownloadedFilesArePrefixedWithTheLanguageButFrenchAndStayOneSegment()
         {
             using var app = new LaunchedApp();
-            Assert.Equal(app.File("Apr%C3%A8s%20un%20r%C3%AAve.mp3"), DownloadManager.GetItemFileLocalPath(new CatalogItem { Language = "fr", File = "Après un rêve.mp3" }));
+            Assert.Equal(app.File("Après un rêve.mp3"), DownloadManager.GetItemFileLocalPath(new CatalogItem { Language = "fr", File = "Après un rêve.mp3" }));
             Assert.Equal(app.File("en_songs%2Fvagabond.mp3"), DownloadManager.GetItemFileLocalPath(new CatalogItem { Language = "en", File = "songs/vagabond.mp3" }));
         }
 
@@ -149,6 +149,15 @@ namespace readit.Tests
                 Assert.Equal((-1, "Unauthorized"), (response.ErrorCode, (string)response.Data["repsonse"]));
             }
             Assert.Equal(-1, (await new Service().GetLocales()).ErrorCode);
+
+            // A server that takes the requests and never answers: the client gives up after its timeout.
+            using var silent = System.Net.Sockets.TcpListener.Create(5180);
+            silent.Start();
+            var service = new Service();
+            var item = new CatalogItem { File = "vagabond.mp3" };
+            var locales = service.GetLocales();
+            Assert.Null(await service.DownloadItem("melodies", item));
+            Assert.Equal((-1, DownloadState.NOT_DOWNLOADED), ((await locales).ErrorCode, item.FileState));
         }
 
         [Fact]
@@ -159,11 +168,9 @@ namespace readit.Tests
             app.Phone.Run(() =>
             {
                 AppConfig.UserEmail = "zoe@example.com";
-                FlurryMediator.TrackDownloaded(new CatalogItem { Title = "T" });
                 FlurryMediator.HasLoggedIn();
             });
             Assert.Equal("analytics: event Login successed {userEmail: zoe@example.com}", app.Phone.Notices.Last());
-            Assert.DoesNotContain(app.Phone.Notices, n => n.Contains("Track"));
         }
 
         [Fact]
