@@ -102,7 +102,7 @@ namespace readit
             }
 
             bool preferredCatFounded = false;
-            Catalog firstPurchased = null;
+            Catalog lastPurchased = null;
             foreach (var catalog in UserCatalogs)
             {
                 if (catalog.Id == UserPreferredCatalog)
@@ -114,14 +114,14 @@ namespace readit
                 }
                 else if (catalog.Purchased && catalog.DeviceLinked == "ok")
                 {
-                    firstPurchased = catalog;
+                    lastPurchased = catalog;
                 }
             }
 
-            if (preferredCatFounded == false && firstPurchased != null)
+            if (preferredCatFounded == false && lastPurchased != null)
             {
 
-                SavePreferredCatalog(firstPurchased.Id);
+                SavePreferredCatalog(lastPurchased.Id);
             }
         }
 

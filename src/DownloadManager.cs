@@ -29,24 +29,24 @@ namespace readit
         /// </summary>
         public static string GetItemFileLocalPath(CatalogItem item)
         {
-            string escapedString =  item.File;
+            string fileName =  item.File;
             if (item.Language != "fr")
             {
-                escapedString = item.Language + "_" + escapedString;
+                fileName = item.Language + "_" + fileName;
             }
 
 
             // Each '/' inside File is escaped before the whole name is, so it is still "%2F" once the
             // path is decoded and the name stays a single path segment; the last segment is the
             // name that is stored.
-            string[] segs = Android.Net.Uri.Parse(System.Uri.EscapeDataString(escapedString.Replace("/", "%2F"))).Path.Split('/');
+            string[] segs = Android.Net.Uri.Parse(System.Uri.EscapeDataString(fileName.Replace("/", "%2F"))).Path.Split('/');
             string file = segs[segs.Length - 1];
 
 
             // Files live in the app's external Downloads folder, the same place IsItemDownloaded
             // and PlayerManager look.
-            var tmpDest = Android.App.Application.Context.GetExternalFilesDir(Android.OS.Environment.DirectoryDownloads).AbsolutePath;
-            var dest = Path.Combine(tmpDest, file);
+            var downloadsFolder = Android.App.Application.Context.GetExternalFilesDir(Android.OS.Environment.DirectoryDownloads).AbsolutePath;
+            var dest = Path.Combine(downloadsFolder, file);
 
             return dest;
         }

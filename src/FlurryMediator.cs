@@ -7,7 +7,7 @@ namespace readit
 {
     public static class FlurryMediator
     {
-        private static Dictionary<FlurryEventType, string> Dict;
+        private static Dictionary<FlurryEventType, string> _eventKeys;
         /// <summary>
         /// When false, tags are only written to the console and the session calls do nothing.
         /// </summary>
@@ -18,15 +18,15 @@ namespace readit
         /// </summary>
         public static void Init()
         {
-            Dict = new Dictionary<FlurryEventType, string>();
-            Dict[FlurryEventType.USER_ACTION] = "User action";
-            Dict[FlurryEventType.EVENT_APP_STARTED] = "App started";
-            Dict[FlurryEventType.EVENT_LOGIN_SUCCESSED] = "Login successed";
-            Dict[FlurryEventType.EVENT_PAGE_VIEWED] = "Page viewed";
-            Dict[FlurryEventType.EVENT_TRACK_DOWNLOADED] = "Track downloaded";
-            Dict[FlurryEventType.EVENT_TRACK_DOWNLOAD_FAILED] = "Track download failed";
-            Dict[FlurryEventType.EVENT_CHANGE_LANGUAGE] = "Change language";
-            Dict[FlurryEventType.EVENT_CHANGE_CATALOG] = "Change catalog";
+            _eventKeys = new Dictionary<FlurryEventType, string>();
+            _eventKeys[FlurryEventType.USER_ACTION] = "User action";
+            _eventKeys[FlurryEventType.EVENT_APP_STARTED] = "App started";
+            _eventKeys[FlurryEventType.EVENT_LOGIN_SUCCESSED] = "Login successed";
+            _eventKeys[FlurryEventType.EVENT_PAGE_VIEWED] = "Page viewed";
+            _eventKeys[FlurryEventType.EVENT_TRACK_DOWNLOADED] = "Track downloaded";
+            _eventKeys[FlurryEventType.EVENT_TRACK_DOWNLOAD_FAILED] = "Track download failed";
+            _eventKeys[FlurryEventType.EVENT_CHANGE_LANGUAGE] = "Change language";
+            _eventKeys[FlurryEventType.EVENT_CHANGE_CATALOG] = "Change catalog";
 
 
 
@@ -105,7 +105,7 @@ namespace readit
         private static void Send(FlurryEvent evt)
         {
             var goAhead = true;
-            string eventKey = Dict[evt.EvtType];
+            string eventKey = _eventKeys[evt.EvtType];
 
             Dictionary<string, string> eventData = new Dictionary<string, string>();
             if (String.IsNullOrEmpty(AppConfig.UserEmail) == false)

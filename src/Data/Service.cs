@@ -72,22 +72,22 @@ namespace readit.Data
             try
             {
 
-                HttpResponseMessage getResponse = null;
+                HttpResponseMessage response = null;
                 if (jsonObject != null)
                 {
                     HttpContent jsonContent = new StringContent(jsonObject.ToString(), System.Text.Encoding.UTF8, "application/json");
-                    getResponse = await _client.PostAsync(originalDestination, jsonContent);
+                    response = await _client.PostAsync(originalDestination, jsonContent);
                 }
                 else
                 {
-                    getResponse = await _client.GetAsync(originalDestination);
+                    response = await _client.GetAsync(originalDestination);
 
                 }
-                if (getResponse.IsSuccessStatusCode)
+                if (response.IsSuccessStatusCode)
                 {
                     // A successful response must be a JSON object; other bodies throw, and only
                     // HttpRequestException and a timeout's TaskCanceledException are caught here.
-                    JObject data = JsonConvert.DeserializeObject<JObject>(await getResponse.Content.ReadAsStringAsync());
+                    JObject data = JsonConvert.DeserializeObject<JObject>(await response.Content.ReadAsStringAsync());
                     if (data.ContainsKey("error"))
                     {
                         reqResponse.ErrorCode = (int)data.GetValue("error");
@@ -98,7 +98,7 @@ namespace readit.Data
                 else
                 {
                     reqResponse.ErrorCode = -1;
-                    reqResponse.Data = new JObject(new JProperty("repsonse", getResponse.StatusCode));
+                    reqResponse.Data = new JObject(new JProperty("repsonse", response.StatusCode));
                 }
 
                 return reqResponse;

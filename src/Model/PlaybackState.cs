@@ -15,10 +15,10 @@ namespace readit.Model
 		private bool _isPlaying;
 		private string _progressText;
 
-		public void UpdatePlaybackState(ISimpleAudioPlayer _player)
+		public void UpdatePlaybackState(ISimpleAudioPlayer player)
 		{
-			IsPlaying = _player.IsPlaying;
-			ProgressText = GetTimeString(_player.CurrentPosition) + " / " + GetTimeString(_player.Duration);
+			IsPlaying = player.IsPlaying;
+			ProgressText = GetTimeString(player.CurrentPosition) + " / " + GetTimeString(player.Duration);
 		}
 
 		/// <summary>

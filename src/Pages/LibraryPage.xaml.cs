@@ -21,9 +21,9 @@ namespace readit.Pages {
 
 			// True when there are items, so the list shows and the empty label hides; with zero
 			// items only the empty label is visible.
-			var showEmpty = items.Count > 0;
-			listView.IsVisible = showEmpty;
-			emptyLabel.IsVisible = !showEmpty;
+			var hasItems = items.Count > 0;
+			listView.IsVisible = hasItems;
+			emptyLabel.IsVisible = !hasItems;
 
 			FlurryMediator.TagPage("Library");
 		}

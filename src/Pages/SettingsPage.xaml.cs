@@ -80,10 +80,10 @@ namespace readit.Pages
             catalogListID = new List<string>();
             // Index selected in the picker; stays 0 when no linked catalog matches the preferred
             // one, so the first entry is picked.
-            int preferredID=0;
+            int preferredIndex=0;
             // Starts at -1 and is incremented before use, so the first linked catalog gets index
             // 0. For example, with catalogs A (other), B (ok) and C (ok), B gets 0 and C gets 1.
-            int currentID=-1;
+            int currentIndex=-1;
 
             foreach (Catalog catalog in AppConfig.UserCatalogs)
             {
@@ -140,15 +140,15 @@ namespace readit.Pages
 
                     if (isAvailable)
                     {
-                        currentID++;
+                        currentIndex++;
                         catalogList.Add(string.Format(Locales.GetTranslation("settings.catalog_text"), catalog.Id));
                         catalogListID.Add(catalog.Id);
-                        // Looked up for each linked catalog; a null result leaves preferredID at
+                        // Looked up for each linked catalog; a null result leaves preferredIndex at
                         // 0.
-                        Catalog cp = AppConfig.GetPreferredCatalog();
-                        if (cp != null && catalog.Id == cp.Id)
+                        Catalog preferredCatalog = AppConfig.GetPreferredCatalog();
+                        if (preferredCatalog != null && catalog.Id == preferredCatalog.Id)
                         {
-                            preferredID = currentID;
+                            preferredIndex = currentIndex;
                         }
                     }
                 }
@@ -164,7 +164,7 @@ namespace readit.Pages
                 languagePicker.ItemsSource = catalogList;
                 // The handler is attached after the initial index is set, so opening the page does
                 // not save a preference.
-                languagePicker.SelectedIndex = preferredID;
+                languagePicker.SelectedIndex = preferredIndex;
                 languagePicker.SelectedIndexChanged += OnPickerIndexChanged;
             }
         }
