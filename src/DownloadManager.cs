@@ -46,9 +46,7 @@ namespace readit
             // Files live in the app's external Downloads folder, the same place IsItemDownloaded
             // and PlayerManager look.
             var downloadsFolder = Android.App.Application.Context.GetExternalFilesDir(Android.OS.Environment.DirectoryDownloads).AbsolutePath;
-            var dest = Path.Combine(downloadsFolder, file);
-
-            return dest;
+            return Path.Combine(downloadsFolder, file);
         }
 
         public static bool IsItemDownloaded(CatalogItem item)

@@ -128,8 +128,7 @@ namespace readit
                     break;
                 case FlurryEventType.EVENT_PAGE_VIEWED:
                     // Page views must carry a "pageName" entry or the lookup throws.
-                    string pageName = evt.Data["pageName"];
-                    eventData.Add("page", pageName);
+                    eventData.Add("page", evt.Data["pageName"]);
                     break;
                 case FlurryEventType.EVENT_APP_STARTED:
                     break;

@@ -138,8 +138,7 @@ namespace readit.Data
 
                 if (response.IsSuccessStatusCode)
                 {
-                    var data2 = await response.Content.ReadAsStreamAsync(); 
-                    reqResponse.BinaryData = data2;
+                    reqResponse.BinaryData = await response.Content.ReadAsStreamAsync();
                     item.FileState = Model.DownloadState.DOWNLOADED;
 
                 }

@@ -38,10 +38,8 @@ namespace readit.Model
 
 			foreach (CatalogItem i in Data.Items)
 			{
-				bool exist = DownloadManager.IsItemDownloaded(i);
-
 				// Download state is read from the local files each time the catalog is populated.
-				i.FileState = exist ? DownloadState.DOWNLOADED : DownloadState.NOT_DOWNLOADED;
+				i.FileState = DownloadManager.IsItemDownloaded(i) ? DownloadState.DOWNLOADED : DownloadState.NOT_DOWNLOADED;
 
 				// UserFavourites may be null, which leaves every item unmarked.
 				if (AppConfig.UserFavourites != null && AppConfig.UserFavourites.Contains(i.Id))

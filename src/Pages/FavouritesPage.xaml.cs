@@ -188,15 +188,11 @@ namespace readit.Pages
         
         void PauseBtn_OnClicked(object sender, EventArgs e)
         {
-            var button = (Button)sender;
-            var item = button.CommandParameter as CatalogItem;
             PlayerManager.Pause();
         }
 
         void PlayBtn_OnClicked(object sender, EventArgs e)
         {
-            var button = (Button)sender;
-            var item = button.CommandParameter as CatalogItem;
             PlayerManager.Play();
         }
     }

@@ -37,8 +37,7 @@ namespace readit.Pages {
 			base.OnAppearing ();
 			// Rebuilt on every appearance so changes to the preferred catalogue made elsewhere
 			// show up, filtered by the current search text.
-			var items = GetCatalogItems (_currentSearch);
-			listView.ItemsSource = items;
+			listView.ItemsSource = GetCatalogItems (_currentSearch);
 		}
 
 		private ObservableCollection<CatalogItem> GetCatalogItems(string searchText=null) {
